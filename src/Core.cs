@@ -2,6 +2,8 @@ using BoneLib.BoneMenu;
 using MelonLoader;
 using UnityEngine;
 
+[assembly: MelonInfo(typeof(LumaLab.Core), "LumaLab", "2.0.0", "LumaLab")]
+
 namespace LumaLab
 {
     /// <summary>
