@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.Rendering;
 
@@ -152,10 +153,11 @@ namespace LumaLab
         {
             if (string.IsNullOrEmpty(value))
                 return false;
-            string lower = value.ToLowerInvariant();
-            foreach (var word in words)
+            // Names are split into words at separators, digits and case changes, so "SteelBeam"
+            // matches "steel" but "Environment" does not match "iron".
+            foreach (Match part in Regex.Matches(value, "[A-Z]?[a-z]+|[A-Z]+(?![a-z])"))
             {
-                if (lower.Contains(word))
+                if (System.Array.IndexOf(words, part.Value.ToLowerInvariant()) >= 0)
                     return true;
             }
             return false;
