@@ -63,19 +63,19 @@ namespace LumaLab
                 if (light == null || !light.enabled)
                     continue;
 
-                if (light.type == UnityEngine.LightType.Directional)
+                if (light.type == LightType.Directional)
                 {
                     // Shadowless directional lights stay shadowless. The others are forced to Soft
                     // with the profile's strength and biases.
-                    if (light.shadows != UnityEngine.LightShadows.None)
+                    if (light.shadows != LightShadows.None)
                     {
-                        light.shadows = UnityEngine.LightShadows.Soft;
+                        light.shadows = LightShadows.Soft;
                         light.shadowStrength = profile.DirectionalShadowStrength;
                         light.shadowBias = profile.DirectionalShadowBias;
                         light.shadowNormalBias = profile.DirectionalShadowNormalBias;
                     }
                 }
-                else if (tuneLocalLights && light.shadows != UnityEngine.LightShadows.None)
+                else if (tuneLocalLights && light.shadows != LightShadows.None)
                 {
                     light.shadows = profile.LocalShadowMode;
                     light.shadowStrength = profile.LocalShadowStrength;
@@ -110,7 +110,7 @@ namespace LumaLab
         private sealed class LightState
         {
             public Light Light;
-            public UnityEngine.LightShadows Shadows;
+            public LightShadows Shadows;
             public float ShadowStrength;
             public float ShadowBias;
             public float ShadowNormalBias;
