@@ -40,7 +40,7 @@ namespace LumaLab
             _instance = this;
             var category = MelonPreferences.CreateCategory("LumaLab");
             _enabled = category.CreateEntry("Enabled", true);
-            _preset = category.CreateEntry("Preset", 1);
+            _preset = category.CreateEntry("Preset", (int)VisualPreset.Realism);
             _lighting = category.CreateEntry("LightingTuning", true);
             _localShadows = category.CreateEntry("LocalLightShadows", true);
             _shadowScale = category.CreateEntry("ShadowDistanceScale", 1.0f);
@@ -104,7 +104,7 @@ namespace LumaLab
         {
             // The preset is stored as an int. Clamping keeps a hand-edited value inside 0..2; for
             // example, a saved 5 becomes 2.
-            return (VisualPreset)Mathf.Clamp(_preset.Value, 0, 2);
+            return (VisualPreset)Mathf.Clamp(_preset.Value, (int)VisualPreset.Performance, (int)VisualPreset.Cinematic);
         }
 
         private void ApplyGraphics()
@@ -158,7 +158,7 @@ namespace LumaLab
 
             root.CreateFunction("Performance Preset", Color.green, () =>
             {
-                _preset.Value = 0;
+                _preset.Value = (int)VisualPreset.Performance;
                 // Saving comes before applying, so the choice persists even if applying throws.
                 Save();
                 ApplyFromMenu();
@@ -166,14 +166,14 @@ namespace LumaLab
 
             root.CreateFunction("Realism Preset", Color.white, () =>
             {
-                _preset.Value = 1;
+                _preset.Value = (int)VisualPreset.Realism;
                 Save();
                 ApplyFromMenu();
             });
 
             root.CreateFunction("Cinematic Preset", new Color(1.0f, 0.72f, 0.25f), () =>
             {
-                _preset.Value = 2;
+                _preset.Value = (int)VisualPreset.Cinematic;
                 Save();
                 ApplyFromMenu();
             });
